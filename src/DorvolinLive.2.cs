@@ -19,76 +19,6 @@ namespace GalgameDorvolin
         private static readonly string[] ScrambleChars = {
             "0","1","X","A","F","#","Ψ","Ω","Δ","Ξ","カ","タ","ナ","ハ","マ","░","▓","┼","╬","+"};
 
-        // 每字符聚合状态
-        private struct GlyphAnimState
-        {
-            public double Opacity;
-            public double Dx;
-            public double Dy;
-            public double RotZ;
-            public double ScaleX;
-            public double ScaleY;
-            public double SkewX;
-            public double SkewY;
-            public double SliceSep;     // Slice/Stamp: 横纹撕开偏移
-            public double StrokeWrite;  // StrokeGlow: 笔画擦除蒙版
-            public double KaraLit;      // Karaoke: 点亮进度
-            public double KaraHit;      // Karaoke: 逐字拍击增益
-            public double GlintPos;     // Refract: 高光扫描位置
-            public double CurtainProg;  // Reveal: 幕布掀开进度
-            public double PrismOffset;  // Prism: 棱镜偏移
-            public double MirrorFoldY;  // Mirror: 水面折叠
-            public double ImpactRingProg; // Impact: 冲击环进度
-            public double ImpactX;      // Impact: 冲击点位置
-            public double ImpactY;
-            public double ReassembleIn; // Fracture: 入场归位分量
-            public double ReassembleOut;// Fracture: 出场复裂分量
-            public double EchoStrength; // Echo: 尾像强度
-            public double EchoDx;
-            public double EchoDy;
-            public double SpotlightMul; // Spotlight: 整句亮度包络
-            public double ShatterProg;  // Shatter: 碎裂进度
-            public double PivotYFrac;   // Shatter: 轴心高度比例
-            public double DiagBlindProg;// DiagBlind: 对角百叶进度
-            public double SplitFlapFold;// SplitFlap: 翻板褶痕
-            public double StrokeFillDelay;// Stroke: 填充延迟
-            public double RadicalProg;  // Radical: 偏旁进度
-            public int ScrambleIdx;     // RollingNumber/BitFlip: 乱码字形索引
-            public double InterlaceProg;// Interlace: 隔行进度
-            public double IrisProg;     // Iris: 圆形开孔
-            public double InkBlotProg;  // InkBlot: 墨水扩散
-            public double MorphCoreProg;// Morph: 字形轮廓融化
-            public double ExtrudeDepth;  // 3DExtrude: 厚度
-            public double BubbleProg;    // Bubble: 水泡进度
-            public double GhostScale;
-            public double GhostOpacity;
-            public double DefocusSpread;
-            public double MaskSlideProg;
-            public double KatanaCleaveProg;
-            public double CrystalFacetProg;
-            public double PrismSliceProg;
-            public double SlitIrisProg;
-            public double GratingInterlaceProg;
-            public double RainbowGratingProg;
-            public double GratingShutterProg;
-            public double RainbowSheenOp;
-            public double HexCrystalProg;
-            public double FrostThawProg;
-            public double TwinkleGlintOp;
-            public double InnerSheenBoost;
-            public double FlutedGlassProg;
-            public double WireFillProg;
-            public double AnamorphicOvalDefocus;
-            public double LuxuryRadicalProg;
-            public double ChiaroscuroProg;
-            public double AnamorphicStreakOp;
-            public double MidWireFlash;
-            public double MidContourEcho;
-            public bool SubShowAlt;
-            public double SubMorphT;
-            public double MidEnergy;   // 闪烁能量(0-1)
-        }
-
     }
 
     sealed unsafe class LiveBridge{
@@ -106,6 +36,57 @@ namespace GalgameDorvolin
         /// </summary>
         readonly byte[]straight=new byte[64*1024];
         readonly int[]cells=new int[120*68];
+
+        public LiveBridge(){
+            // straight[a<<8|v] is v·255/a rounded and capped at 255; alpha 0 rows stay 0.
+            for(int a=1;a<256;a++)for(int v=0;v<256;v++)straight[a<<8|v]=(byte)Math.Min(255,(v*255+a/2)/a);
+        }
+
+        /// <summary>
+        /// Loads clip0.json to clip2.json from the executable's folder as clips 0 to 2, then
+        /// serves the game with process id pid until it exits.
+        /// </summary>
+        public static int Run(int pid){
+            LiveBridge bridge=new LiveBridge();string dir=AppDomain.CurrentDomain.BaseDirectory;
+            for(int id=0;id<3;id++){int rc=Program.RunMain(new[]{"--spec",System.IO.Path.Combine(dir,"clip"+id+".json")},bridge,id);if(rc!=0)return rc;}
+            return bridge.Serve(pid);
+        }
+
+        /// <summary>
+        /// Header ints: 0 Magic, 4 the clip the game plays (game-written, -1 at start), 8 the
+        /// frame it shows (game-written). Slot k starts at Header+k·SlotSize with ints clip,
+        /// frame, size, 0, then the packet; frame f goes to slot f%Slots, and the frame is
+        /// written last so a slot whose clip and frame match is complete.
+        /// </summary>
+        internal int Serve(int pid){
+            game=Process.GetProcessById(pid);
+            using(MemoryMappedFile map=MemoryMappedFile.CreateNew("LiveBridge"+pid,Header+(long)Slots*SlotSize))
+            using(MemoryMappedViewAccessor acc=map.CreateViewAccessor()){
+                SafeMemoryMappedViewHandle mh=acc.SafeMemoryMappedViewHandle;
+                mh.AcquirePointer(ref view);
+                try{
+                    int*hd=(int*)view;
+                    for(int k=0;k<Slots;k++)((int*)(view+Header+k*SlotSize))[1]=-1;
+                    hd[1]=-1;System.Threading.Thread.MemoryBarrier();*(uint*)view=Magic;
+                    while(!game.HasExited){
+                        int id=hd[1],cur=Math.Max(0,hd[2]);bool busy=false;
+                        Clip clip=id>=0&&id<3?clips[id]:null;
+                        // FramesAhead < Slots, so the slots the game may still read stay untouched.
+                        if(clip!=null)for(int f=cur;f<=cur+FramesAhead&&f<clip.Count;f++){
+                            int*s=(int*)(view+Header+(long)(f%Slots)*SlotSize);
+                            if(s[0]==id&&s[1]==f)continue;
+                            s[1]=-1;System.Threading.Thread.MemoryBarrier();
+                            int n=MakePacket(clip,f);
+                            fixed(byte*pk=packet)Buffer.MemoryCopy(pk,s+4,SlotSize-16,n);
+                            s[0]=id;s[2]=n;s[3]=0;System.Threading.Thread.MemoryBarrier();s[1]=f;
+                            busy=true;break;
+                        }
+                        if(!busy)System.Threading.Thread.Sleep(1);
+                    }
+                }finally{mh.ReleasePointer();view=null;}
+            }
+            return 0;
+        }
 
         public void Register(int id,Action<double>render,byte[]bgra,List<CompiledEvent>events){
             // The id indexes clips, so only 0 to 2 are valid.

@@ -6,7 +6,7 @@ namespace GalgameDorvolin
 {
     internal partial class Program
     {
-        private static void DrawOpticalBokeh(DrawingContext dc, double x, double y, double r, Color col, double alpha, bool ringStyle)
+        private static void DrawOpticalBokeh(DrawingContext dc, double x, double y, double r, Color col, double alpha, bool ringStyle = false)
         {
             // Spots too faint or smaller than about a pixel are skipped.
             if (alpha < 0.015 || r < 0.8)

@@ -9,7 +9,7 @@ using System.Windows.Media.Effects;
 using System.Web.Script.Serialization;
 namespace GalgameDorvolin
 {
-    internal class Program
+    internal partial class Program
     {
  private static void ApplyLiquidChromeShader(byte[] buf, int W, int H,
             System.Windows.Rect bounds, double localT, double resScale)

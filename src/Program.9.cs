@@ -280,7 +280,7 @@ namespace GalgameDorvolin
 
             // Apply interaction effects and compute effective states
             int gc = line.Glyphs.Count;
-            // Entries for spaces and glyphs without geometry stay at their default values.
+            // Entries for spaces and glyphs without geometry stay null.
             GlyphAnimState[] states = new GlyphAnimState[gc];
             for (int i = 0; i < gc; i++)
             {
@@ -328,6 +328,7 @@ namespace GalgameDorvolin
                     }
                     for (int i = 0; i < gc; i++)
                     {
+                        if (states[i] == null) continue;
                         states[i].Dx += dxPush[i];
                         states[i].RotZ += rotPush[i];
                     }
