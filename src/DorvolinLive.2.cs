@@ -78,7 +78,7 @@ namespace GalgameDorvolin
                             s[1]=-1;System.Threading.Thread.MemoryBarrier();
                             int n=MakePacket(clip,f);
                             fixed(byte*pk=packet)Buffer.MemoryCopy(pk,s+4,SlotSize-16,n);
-                            s[0]=id;s[2]=n;s[3]=0;System.Threading.Thread.MemoryBarrier();s[1]=f;
+                            s[0]=id;s[2]=n;System.Threading.Thread.MemoryBarrier();s[1]=f;
                             busy=true;break;
                         }
                         if(!busy)System.Threading.Thread.Sleep(1);
