@@ -1100,7 +1100,7 @@ namespace GalgameDorvolin
                     double hy = ev.ZhLine.BaseY - 12 * resScale + shootT * 28 * resScale;
                     double tailDx = -72 * resScale, tailDy = -11 * resScale;
                     double shootA = Math.Sin(Math.PI * shootT) * warmthT;
-                    var tailBr = new LinearGradientBrush(WithAlpha(th.PeakColor, shootA), C(0, 255, 255, 255), new Point(0, 0), new Point(1, 0));
+                    var tailBr = new LinearGradientBrush(WithAlpha(th.PeakColor, shootA), C(0, 255, 255, 255), new Point(1, 0), new Point(0, 0));
                     var tailPen = new Pen(tailBr, 2 * resScale);
                     mainDc.DrawLine(tailPen, new Point(hx, hy), new Point(hx + tailDx, hy + tailDy));
                     DrawParticle(mainDc, hx, hy, 6.2 * resScale * shootA, localT * 120, 0, WithAlpha(th.PeakColor, shootA));
@@ -1170,7 +1170,7 @@ namespace GalgameDorvolin
                 {
                     double phase = (localT * 0.45 + i * 0.23) % 1.0;
                     double px = ev.Bounds.Left + ((i * 0.618 + 0.11) % 1.0) * ev.Bounds.Width;
-                    double py = ev.Bounds.Top - 8 * resScale + (i % 2 == 0 ? -4 : ev.Bounds.Height + 12) * resScale;
+                    double py = ev.Bounds.Top - 8 * resScale + (i % 2 == 0 ? -4 * resScale : ev.Bounds.Height + 12 * resScale);
                     double alpha = Math.Sin(Math.PI * phase) * warmthT * 0.65;
                     DrawParticle(mainDc, px, py, (3.2 + (i % 2) * 1.4) * resScale, localT * 30 + i * 25, 0, WithAlpha(th.StarFill, alpha));
                 }

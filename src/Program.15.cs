@@ -203,7 +203,7 @@ namespace GalgameDorvolin
                     // Credit badges use fixed sizes and take no highlight, cues or smoke, so
                     // size_zh and size_jp have no effect here.
                     evt.ZhLine=CompileTextLine(zh,fontZhEvt,badgeZhSz,fontWeightZh,false,"left",48*resScale+offX,24*resScale+offY,1*resScale,"",false,rng,resScale,isPoetic,null,false);
-                    evt.JpLine=CompileTextLine(jp,fontZhEvt,badgeJpSz,fontWeightJp,false,"left",50*resScale+offX,56*resScale+offY,0.8*resScale,"",false,rng,resScale,isPoetic,null,false);
+                    evt.JpLine=CompileTextLine(jp,fontJpEvt,badgeJpSz,fontWeightJp,false,"left",50*resScale+offX,56*resScale+offY,0.8*resScale,"",false,rng,resScale,isPoetic,null,false);
                 } else if (anchor=="center_slogan") {
                     // The slogan reuses the size_zh key with its own default of 29 at 720p.
                     double spSz=GetDouble(m,"size_zh",rootSizeSlogan);

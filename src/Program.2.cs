@@ -80,14 +80,16 @@ namespace GalgameDorvolin
             if (b.Width < 1 || b.Height < 1) return;
 
             // The bitmap is the glyph bounds plus a 2 px margin on each side, clamped to 8..96 px;
-            // the -2 in the mapping below must match the +2 shift here.
+            // a larger glyph is scaled down to fit, and the mapping below undoes the +2 shift and
+            // the scale.
             int tw = Math.Max(8, Math.Min(96, (int)Math.Ceiling(b.Width) + 4));
             int th = Math.Max(8, Math.Min(96, (int)Math.Ceiling(b.Height) + 4));
+            double sx = Math.Min(1.0, (tw - 4) / b.Width), sy = Math.Min(1.0, (th - 4) / b.Height);
             RenderTargetBitmap bmp = new RenderTargetBitmap(tw, th, 96.0, 96.0, PixelFormats.Pbgra32);
             DrawingVisual dv = new DrawingVisual();
             using (DrawingContext dc = dv.RenderOpen())
             {
-                dc.PushTransform(new TranslateTransform(-b.X + 2, -b.Y + 2));
+                dc.PushTransform(new MatrixTransform(sx, 0, 0, sy, -b.X * sx + 2, -b.Y * sy + 2));
                 dc.DrawGeometry(Brushes.White, null, gi.Geom);
                 dc.Pop();
             }
@@ -107,7 +109,7 @@ namespace GalgameDorvolin
                     // above 90, count as stroke.
                     byte a = pixels[row + x * 4 + 3];
                     if (a > 90)
-                        cand.Add(new Point(b.X - 2 + x, b.Y - 2 + y));
+                        cand.Add(new Point(b.X + (x - 2) / sx, b.Y + (y - 2) / sy));
                 }
             }
             if (cand.Count == 0) return;
