@@ -12,15 +12,6 @@ using PixelFormats = System.Windows.Media.PixelFormats;
 
 namespace GalgameDorvolin
 {
-    internal partial class Program
-    {
-        // Scramble 后备字池缓存
-        private static readonly Dictionary<int, List<Geometry>> ScramblePoolCache = new Dictionary<int, List<Geometry>>();
-        private static readonly string[] ScrambleChars = {
-            "0","1","X","A","F","#","Ψ","Ω","Δ","Ξ","カ","タ","ナ","ハ","マ","░","▓","┼","╬","+"};
-
-    }
-
     sealed unsafe class LiveBridge{
         /// <summary>
         /// Tiles are 16×16. 1920/16 gives 120 columns, and 1080/16 rounds up to 68 rows, where the

@@ -171,6 +171,11 @@ namespace GalgameDorvolin
 
         #region 乱码字形特效
 
+        // Scramble 后备字池缓存
+        private static readonly Dictionary<int, List<Geometry>> ScramblePoolCache = new Dictionary<int, List<Geometry>>();
+        private static readonly string[] ScrambleChars = {
+            "0","1","X","A","F","#","Ψ","Ω","Δ","Ξ","カ","タ","ナ","ハ","マ","░","▓","┼","╬","+"};
+
         private static Geometry GetScrambleGeom(double fontSize, int idx)
         {
             // Sizes are rounded and raised to at least 10, so 9.4 and 10.4 both use the pool keyed
