@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using PixelFormats = System.Windows.Media.PixelFormats;
 
 internal class IndexCaches
 {

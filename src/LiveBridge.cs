@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Microsoft.Win32.SafeHandles;
-using PixelFormats = System.Windows.Media.PixelFormats;
 
 namespace GalgameDorvolin
 {

@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using FormatException = System.FormatException;
 
 namespace GalgameDorvolin
 {

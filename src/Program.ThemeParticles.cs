@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows;
 using System.Web.Script.Serialization;
-using LinePoint = System.Windows.Point;
 
 namespace GalgameDorvolin {
     internal partial class Program {
@@ -147,8 +146,8 @@ namespace GalgameDorvolin {
                             // Absolute mapping puts the gradient ends in the same coordinates as
                             // the dash. The tail at sx - dashLen is fully transparent and the head
                             // carries the colour, so the dash reads as a streak trailing its head.
-                            var tg = new LinearGradientBrush(C(0, col.R, col.G, col.B), WithAlpha(col, lifeOp * 0.88), new LinePoint(sx - dashLen, sy), new LinePoint(sx, sy)) { MappingMode = BrushMappingMode.Absolute };
-                            particleDc.DrawLine(new Pen(tg, 1.35 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(sx - dashLen, sy), new LinePoint(sx, sy));
+                            var tg = new LinearGradientBrush(C(0, col.R, col.G, col.B), WithAlpha(col, lifeOp * 0.88), new Point(sx - dashLen, sy), new Point(sx, sy)) { MappingMode = BrushMappingMode.Absolute };
+                            particleDc.DrawLine(new Pen(tg, 1.35 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(sx - dashLen, sy), new Point(sx, sy));
                             DrawOpticalBokeh(particleDc, sx, sy, 1.6 * resScale, Colors.White, lifeOp * 0.9);
                         } else {
                             DrawMicroCrystal(particleDc, sx, sy, (3.0 + (sIdx % 2) * 1.2) * resScale, localT * 48 + sIdx * 35, 0.45 + 0.55 * Math.Abs(Math.Cos(localT * 3.6 + sIdx * 1.3)), col, Colors.White, lifeOp * 0.88);
@@ -183,8 +182,8 @@ namespace GalgameDorvolin {
                             double dx = s.Tx + (52 + (sIdx % 3) * 24) * resScale * dt;
                             double dy = s.Ty;
                             double dashLen = 24 * resScale * (1 - dt * 0.4);
-                            var tg = new LinearGradientBrush(C(0, pal.StrokeColor.R, pal.StrokeColor.G, pal.StrokeColor.B), WithAlpha(pal.StrokeColor, dOp * 0.86), new LinePoint(dx - dashLen, dy), new LinePoint(dx, dy)) { MappingMode = BrushMappingMode.Absolute };
-                            fxFrontDc.DrawLine(new Pen(tg, 1.3 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(dx - dashLen, dy), new LinePoint(dx, dy));
+                            var tg = new LinearGradientBrush(C(0, pal.StrokeColor.R, pal.StrokeColor.G, pal.StrokeColor.B), WithAlpha(pal.StrokeColor, dOp * 0.86), new Point(dx - dashLen, dy), new Point(dx, dy)) { MappingMode = BrushMappingMode.Absolute };
+                            fxFrontDc.DrawLine(new Pen(tg, 1.3 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(dx - dashLen, dy), new Point(dx, dy));
                         }
                     }
                 }
@@ -228,7 +227,7 @@ namespace GalgameDorvolin {
                 // stay paired with this push, or every later drawing on this context would be
                 // rotated too.
                 particleDc.PushTransform(new RotateTransform(localT * 42 + i * 47, px, py));
-                particleDc.DrawEllipse(new SolidColorBrush(WithAlpha(ash, op * 0.65)), null, new LinePoint(px, py), ashR * 1.55, ashR * 0.48);
+                particleDc.DrawEllipse(new SolidColorBrush(WithAlpha(ash, op * 0.65)), null, new Point(px, py), ashR * 1.55, ashR * 0.48);
                 particleDc.Pop();
             } else if (i % 5 == 0) {
                 Color glow = th == "sennagi_star_embers" ? C(255, 255, 206, 118) : C(255, 246, 128, 92);
@@ -343,13 +342,13 @@ namespace GalgameDorvolin {
                 // 78 px behind but never starts left of cx. The red ribbon on the right mirrors
                 // this against cx + cw.
                 double bhx = Lerp(cx, cxx, re), tlx = Math.Max(cx, bhx - 78 * resScale);
-                var ribbon = new LinearGradientBrush(C(0, blue.R, blue.G, blue.B), WithAlpha(blue, rOp), new LinePoint(tlx, cyy + drift), new LinePoint(bhx, cyy + drift * 0.2)) { MappingMode = BrushMappingMode.Absolute };
-                bloomDc.DrawLine(new Pen(ribbon, 5.2 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(tlx, cyy + drift), new LinePoint(bhx, cyy + drift * 0.2));
-                fxFrontDc.DrawLine(new Pen(ribbon, 1.5 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(tlx, cyy + drift), new LinePoint(bhx, cyy + drift * 0.2));
+                var ribbon = new LinearGradientBrush(C(0, blue.R, blue.G, blue.B), WithAlpha(blue, rOp), new Point(tlx, cyy + drift), new Point(bhx, cyy + drift * 0.2)) { MappingMode = BrushMappingMode.Absolute };
+                bloomDc.DrawLine(new Pen(ribbon, 5.2 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(tlx, cyy + drift), new Point(bhx, cyy + drift * 0.2));
+                fxFrontDc.DrawLine(new Pen(ribbon, 1.5 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(tlx, cyy + drift), new Point(bhx, cyy + drift * 0.2));
                 double rhx = Lerp(cx + cw, cxx, re), tlx2 = Math.Min(cx + cw, rhx + 78 * resScale);
-                var ribbon2 = new LinearGradientBrush(C(0, red.R, red.G, red.B), WithAlpha(red, rOp), new LinePoint(tlx2, cyy - drift), new LinePoint(rhx, cyy - drift * 0.2)) { MappingMode = BrushMappingMode.Absolute };
-                bloomDc.DrawLine(new Pen(ribbon2, 5.2 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(tlx2, cyy - drift), new LinePoint(rhx, cyy - drift * 0.2));
-                fxFrontDc.DrawLine(new Pen(ribbon2, 1.5 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(tlx2, cyy - drift), new LinePoint(rhx, cyy - drift * 0.2));
+                var ribbon2 = new LinearGradientBrush(C(0, red.R, red.G, red.B), WithAlpha(red, rOp), new Point(tlx2, cyy - drift), new Point(rhx, cyy - drift * 0.2)) { MappingMode = BrushMappingMode.Absolute };
+                bloomDc.DrawLine(new Pen(ribbon2, 5.2 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(tlx2, cyy - drift), new Point(rhx, cyy - drift * 0.2));
+                fxFrontDc.DrawLine(new Pen(ribbon2, 1.5 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(tlx2, cyy - drift), new Point(rhx, cyy - drift * 0.2));
             }
             for (int s = 0; s < 14; s++) {
                 double sp = (localT * 0.72 + s * 0.17) % 1.0;
@@ -456,8 +455,8 @@ namespace GalgameDorvolin {
                 double py = cy + chh + 10 * resScale - EaseOutCubic(hu) * (chh + 54 * resScale);
                 double topY = py + 38 * resScale;
                 double op = Math.Sin(Math.PI * hu) * envOp * 0.82;
-                var runeG = new LinearGradientBrush(C(0, 56, 178, 255), WithAlpha(Colors.White, op), new LinePoint(px, topY), new LinePoint(px, py)) { MappingMode = BrushMappingMode.Absolute };
-                fxFrontDc.DrawLine(new Pen(runeG, 1.45 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(px, topY), new LinePoint(px, py));
+                var runeG = new LinearGradientBrush(C(0, 56, 178, 255), WithAlpha(Colors.White, op), new Point(px, topY), new Point(px, py)) { MappingMode = BrushMappingMode.Absolute };
+                fxFrontDc.DrawLine(new Pen(runeG, 1.45 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(px, topY), new Point(px, py));
             }
         }
     } else {
@@ -538,12 +537,12 @@ namespace GalgameDorvolin {
                     for (int k = 0; k < 3; k++) {
                         double a2 = ang + k * Math.PI / 3;
                         double dx = Math.Cos(a2) * L, dy = Math.Sin(a2) * L;
-                        crystalDc.DrawLine(pen, new LinePoint(px - dx, py - dy), new LinePoint(px + dx, py + dy));
+                        crystalDc.DrawLine(pen, new Point(px - dx, py - dy), new Point(px + dx, py + dy));
                     }
                     // The centre dot is only drawn when L exceeds 5.8 px, i.e. when i % 3 is 1 or
                     // 2 (6.9 and 9.0). i % 3 == 0 gives 4.8 and no dot.
                     if (L > 5.8 * resScale)
-                        crystalDc.DrawEllipse(new SolidColorBrush(WithAlpha(Colors.White, op * pulse * 0.85)), null, new LinePoint(px, py), 1.4 * resScale, 1.4 * resScale);
+                        crystalDc.DrawEllipse(new SolidColorBrush(WithAlpha(Colors.White, op * pulse * 0.85)), null, new Point(px, py), 1.4 * resScale, 1.4 * resScale);
                 }
             }
         } else if (th.StartsWith("silverio_")) {
@@ -555,8 +554,8 @@ namespace GalgameDorvolin {
                 // opening scale. A 300 px line gives 72.
                 double halo = Math.Min(86 * resScale, Math.Max(42 * resScale, ev.ZhLine.TotalWidth * 0.24)) * openProg;
                 double ringOp = pal.IsDarkInk ? 0.62 : 0.82;
-                bloomDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.BloomWide, envOp * ringOp * 0.85)), 4.2 * resScale), new LinePoint(midX, midY), halo, halo);
-                fxBackDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.PeakColor, envOp * ringOp)), 1.35 * resScale), new LinePoint(midX, midY), halo, halo);
+                bloomDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.BloomWide, envOp * ringOp * 0.85)), 4.2 * resScale), new Point(midX, midY), halo, halo);
+                fxBackDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.PeakColor, envOp * ringOp)), 1.35 * resScale), new Point(midX, midY), halo, halo);
                 for (int i = 0; i < 6; i++) {
                     // Six short arcs sit 60 degrees apart and turn slowly. sw sets the arc length
                     // in radians, from 0.18 to 0.38.
@@ -622,8 +621,8 @@ namespace GalgameDorvolin {
                     double mx = Lerp(lx - 24 * resScale, rx + 36 * resScale, EaseOutCubic(meteorLt));
                     double my = ev.ZhLine.BaseY - 12 * resScale + meteorLt * 26 * resScale;
                     double mOp = Math.Sin(Math.PI * meteorLt) * envOp * 0.92;
-                    var mGrad = new LinearGradientBrush(WithAlpha(pal.PeakColor, mOp), C(0, pal.PeakColor.R, pal.PeakColor.G, pal.PeakColor.B), new LinePoint(mx, my), new LinePoint(mx - 68 * resScale, my - 10 * resScale)) { MappingMode = BrushMappingMode.Absolute };
-                    fxFrontDc.DrawLine(new Pen(mGrad, 1.8 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new LinePoint(mx, my), new LinePoint(mx - 68 * resScale, my - 10 * resScale));
+                    var mGrad = new LinearGradientBrush(WithAlpha(pal.PeakColor, mOp), C(0, pal.PeakColor.R, pal.PeakColor.G, pal.PeakColor.B), new Point(mx, my), new Point(mx - 68 * resScale, my - 10 * resScale)) { MappingMode = BrushMappingMode.Absolute };
+                    fxFrontDc.DrawLine(new Pen(mGrad, 1.8 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, new Point(mx, my), new Point(mx - 68 * resScale, my - 10 * resScale));
                     // The head star's size is scaled by mOp, so it shrinks to nothing at both ends
                     // of the flight.
                     DrawParticle(fxFrontDc, mx, my, 5.8 * resScale * mOp, localT*110, ParticleShape.Star, WithAlpha(pal.PeakColor, mOp));
@@ -669,7 +668,7 @@ namespace GalgameDorvolin {
                     double mx = midX + Math.Sin(lt * Math.PI * 2 + i * 1.3) * halfW * 0.52, my = midY + (0.45 - lt) * halfH * 1.05;
                     double mOp = Math.Sin(Math.PI * lt) * envOp * 0.24;
                     var mistG = new RadialGradientBrush(WithAlpha(pal.BloomWide, mOp), C(0, pal.BloomWide.R, pal.BloomWide.G, pal.BloomWide.B));
-                    fxBackDc.DrawEllipse(mistG, null, new LinePoint(mx, my), 56 * resScale, 24 * resScale);
+                    fxBackDc.DrawEllipse(mistG, null, new Point(mx, my), 56 * resScale, 24 * resScale);
                 }
                 for (int i = 0; i < (int)Math.Round(10 * density); i++) {
                     double lt = (localT * 0.42 + i * 0.19) % 1.0;
@@ -766,7 +765,7 @@ namespace GalgameDorvolin {
                     // just below the line bounds. The ellipse fades as it grows.
                     if (glitch && lt > 0.72) {
                         double fade = (lt - 0.72) / 0.28, rr = (5 + fade * 13) * resScale, ry = rr * 0.28;
-                        fxFrontDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(colEdge, (1-fade)*envOp*0.68)), 1.05 * resScale), new LinePoint(p2.X, ev.Bounds.Bottom + 4*resScale), rr, ry);
+                        fxFrontDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(colEdge, (1-fade)*envOp*0.68)), 1.05 * resScale), new Point(p2.X, ev.Bounds.Bottom + 4*resScale), rr, ry);
                     }
                 }
             } else if (th == "silverio_white_feathers") {
@@ -883,8 +882,8 @@ namespace GalgameDorvolin {
                     // The dash offset advances with localT, so the dashes appear to rotate around
                     // the ring.
                     var arcPen = new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, envOp * 0.72)), 1.0 * resScale) { DashStyle = new DashStyle(new double[] { 3.5, 4.5 }, localT * 8) };
-                    fxBackDc.DrawEllipse(null, ringPen, new LinePoint(midXm, midYm), radius, radius);
-                    fxBackDc.DrawEllipse(null, arcPen, new LinePoint(midXm, midYm), radius * 1.18, radius * 1.18);
+                    fxBackDc.DrawEllipse(null, ringPen, new Point(midXm, midYm), radius, radius);
+                    fxBackDc.DrawEllipse(null, arcPen, new Point(midXm, midYm), radius * 1.18, radius * 1.18);
                     for (int i = 0; i < 2; i++) {
                         var tri = new System.Windows.Media.StreamGeometry();
                         // The two triangles counter-rotate and start 60 degrees apart, forming a
@@ -907,7 +906,7 @@ namespace GalgameDorvolin {
                     double px = cx + ((i * 0.6180339 + 0.08) % 1.0) * cw + Math.Sin(localT * 1.8 + i) * 14 * resScale;
                     double py = cy + ((i * 0.371 + 0.12) % 0.8) * chh - lt * 16 * resScale;
                     double op = Math.Sin(Math.PI * lt) * envOp * 0.78;
-                    if (i % 2 == 0) fxFrontDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, op)), 1.0 * resScale), new LinePoint(px, py), (3.5 + (i % 3) * 1.4) * resScale, (3.5 + (i % 3) * 1.4) * resScale);
+                    if (i % 2 == 0) fxFrontDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, op)), 1.0 * resScale), new Point(px, py), (3.5 + (i % 3) * 1.4) * resScale, (3.5 + (i % 3) * 1.4) * resScale);
                     else DrawParticle(fxFrontDc, px, py, (4.2 + (i % 2) * 1.6) * resScale, localT * 52 + i * 35, ParticleShape.Star, WithAlpha(pal.StarFill, op));
                 }
             } else if (th == "mahoroba_fairy_ribbon") {
@@ -1039,8 +1038,8 @@ namespace GalgameDorvolin {
                     var ringPen = new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, envOp*0.62)), 1.0*resScale) { DashStyle=new DashStyle(new double[]{6,4,1.5,4},localT*12) };
                     // The negative dash offset turns the outer ring against the inner one.
                     var tickPen = new Pen(new SolidColorBrush(WithAlpha(pal.ParticleB, envOp*0.48)), 0.9*resScale) { DashStyle=new DashStyle(new double[]{2,5},-localT*10) };
-                    fxBackDc.DrawEllipse(null, ringPen, new LinePoint(midHx,midHy), radius, radius);
-                    fxBackDc.DrawEllipse(null, tickPen, new LinePoint(midHx,midHy), radius*1.24, radius*1.24);
+                    fxBackDc.DrawEllipse(null, ringPen, new Point(midHx,midHy), radius, radius);
+                    fxBackDc.DrawEllipse(null, tickPen, new Point(midHx,midHy), radius*1.24, radius*1.24);
                     var spoke = new Pen(new SolidColorBrush(WithAlpha(pal.PeakColor, envOp*0.78)), 1.05*resScale);
                     for (int i=0;i<4;i++) {
                         double ang = i*Math.PI/2 + localT*0.32;
@@ -1064,12 +1063,12 @@ namespace GalgameDorvolin {
                     for (int k = 0; k < 6; k++) {
                         double ang = rot + k * Math.PI / 3.0;
                         double ca = Math.Cos(ang), sa = Math.Sin(ang);
-                        var tip = new LinePoint(px + ca * r, py + sa * r);
-                        fdc.DrawLine(pen, new LinePoint(px, py), tip);
+                        var tip = new Point(px + ca * r, py + sa * r);
+                        fdc.DrawLine(pen, new Point(px, py), tip);
                         double fx = px + ca * r * 0.6, fy = py + sa * r * 0.6;
                         double fr = r * 0.34;
-                        fdc.DrawLine(pen, new LinePoint(fx, fy), new LinePoint(fx + Math.Cos(ang + 0.68) * fr, fy + Math.Sin(ang + 0.68) * fr));
-                        fdc.DrawLine(pen, new LinePoint(fx, fy), new LinePoint(fx + Math.Cos(ang - 0.68) * fr, fy + Math.Sin(ang - 0.68) * fr));
+                        fdc.DrawLine(pen, new Point(fx, fy), new Point(fx + Math.Cos(ang + 0.68) * fr, fy + Math.Sin(ang + 0.68) * fr));
+                        fdc.DrawLine(pen, new Point(fx, fy), new Point(fx + Math.Cos(ang - 0.68) * fr, fy + Math.Sin(ang - 0.68) * fr));
                     }
                 }
             } else if (th == "ama1pe_breath_frost") {
@@ -1085,7 +1084,7 @@ namespace GalgameDorvolin {
                     using (var sc = sg.Open()) {
                         for (int k = 0; k < 6; k++) {
                             double ang = phase + k * Math.PI / 3.0;
-                            var tip = new LinePoint(px + Math.Cos(ang) * r, py + Math.Sin(ang) * r);
+                            var tip = new Point(px + Math.Cos(ang) * r, py + Math.Sin(ang) * r);
                             if (k == 0) sc.BeginFigure(tip, false, true);
                             else sc.LineTo(tip, true, false);
                         }
@@ -1119,14 +1118,14 @@ namespace GalgameDorvolin {
                         // The ray starts at 55% of its current length. The gravity droop grows
                         // with prog squared and is half as strong at the inner end, so rays sag
                         // outward.
-                        var px2 = new LinePoint(ox + Math.Cos(ray) * trail, oy + Math.Sin(ray) * trail + 8 * resScale * prog * prog * 0.5);
-                        var py2 = new LinePoint(ox + Math.Cos(ray) * rr, oy + Math.Sin(ray) * rr + 8 * resScale * prog * prog);
+                        var px2 = new Point(ox + Math.Cos(ray) * trail, oy + Math.Sin(ray) * trail + 8 * resScale * prog * prog * 0.5);
+                        var py2 = new Point(ox + Math.Cos(ray) * rr, oy + Math.Sin(ray) * rr + 8 * resScale * prog * prog);
                         fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha((r%2==0)?pal.ParticleA:pal.ParticleB, op)), 1.05 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, px2, py2);
                         // Past a quarter of the burst, every other ray gets a short barb turned
                         // 0.55 rad off the ray.
                         if (r % 2 == 0 && prog > 0.25) {
                             fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(pal.PeakColor, op * 0.85)), 0.85 * resScale), py2,
-                                new LinePoint(py2.X + Math.Cos(ray + 0.55) * 6.5 * resScale, py2.Y + Math.Sin(ray + 0.55) * 6.5 * resScale));
+                                new Point(py2.X + Math.Cos(ray + 0.55) * 6.5 * resScale, py2.Y + Math.Sin(ray + 0.55) * 6.5 * resScale));
                         }
                     }
                 }
@@ -1293,7 +1292,7 @@ namespace GalgameDorvolin {
                         var leafBrush = new SolidColorBrush(WithAlpha(col, op));
                         for (int k = 0; k < 4; k++) {
                             double ang = k * Math.PI / 2.0;
-                            targetDc.DrawEllipse(leafBrush, null, new LinePoint(px + Math.Cos(ang) * r * 0.72, py + Math.Sin(ang) * r * 0.72), r * 0.62, r * 0.62);
+                            targetDc.DrawEllipse(leafBrush, null, new Point(px + Math.Cos(ang) * r * 0.72, py + Math.Sin(ang) * r * 0.72), r * 0.62, r * 0.62);
                         }
                         targetDc.Pop();
                     } else {
@@ -1365,9 +1364,9 @@ namespace GalgameDorvolin {
                     var petalB = new SolidColorBrush(WithAlpha(blue[i % blue.Length], op));
                     for (int k = 0; k < 4; k++) {
                         double a = k * Math.PI / 2;
-                        targetDc.DrawEllipse(petalB, null, new LinePoint(px + Math.Cos(a) * r * .76, py + Math.Sin(a) * r * .76), r * .66, r * .48);
+                        targetDc.DrawEllipse(petalB, null, new Point(px + Math.Cos(a) * r * .76, py + Math.Sin(a) * r * .76), r * .66, r * .48);
                     }
-                    targetDc.DrawEllipse(new SolidColorBrush(WithAlpha(Colors.White, op * .92)), null, new LinePoint(px, py), r * .25, r * .25);
+                    targetDc.DrawEllipse(new SolidColorBrush(WithAlpha(Colors.White, op * .92)), null, new Point(px, py), r * .25, r * .25);
                     targetDc.Pop();
                 }
             } else if (th == "kgs_sepia_film_motes") {
@@ -1385,7 +1384,7 @@ namespace GalgameDorvolin {
                     grad.GradientStops.Add(new GradientStop(WithAlpha(c, op * .9), .7)); grad.GradientStops.Add(new GradientStop(C(0, c.R, c.G, c.B), 1));
                     // The scratch runs 28 px past the box at top and bottom. The outer bands lean
                     // ±2.5 px.
-                    fxFrontDc.DrawLine(new Pen(grad, (.95 + (band == 0 ? .35 : 0)) * resScale), new LinePoint(x, cy - 28 * resScale), new LinePoint(x + (band - 1) * 2.5 * resScale, cy + chh + 28 * resScale));
+                    fxFrontDc.DrawLine(new Pen(grad, (.95 + (band == 0 ? .35 : 0)) * resScale), new Point(x, cy - 28 * resScale), new Point(x + (band - 1) * 2.5 * resScale, cy + chh + 28 * resScale));
                 }
                 int specks = (int)Math.Round(16 * density);
                 for (int i = 0; i < specks; i++) {
@@ -1397,9 +1396,9 @@ namespace GalgameDorvolin {
                     if (i % 4 == 0) DrawOpticalBokeh(fxBackDc, px, py, (7.5 + i % 3 * 4) * resScale, C(255, 232, 162, 92), op * .56);
                     else if (i % 4 == 1) {
                         double len = (9 + i % 4 * 3.8) * resScale, ang = hu * 6.28;
-                        fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(C(255, 250, 226, 188), op * .74)), 1.05 * resScale), new LinePoint(px, py), new LinePoint(px + Math.Cos(ang) * len, py + Math.Sin(ang) * len));
+                        fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(C(255, 250, 226, 188), op * .74)), 1.05 * resScale), new Point(px, py), new Point(px + Math.Cos(ang) * len, py + Math.Sin(ang) * len));
                     }
-                    else fxFrontDc.DrawEllipse(new SolidColorBrush(WithAlpha(C(255, 255, 236, 198), op * .8)), null, new LinePoint(px, py), (1.7 + i % 2 * .7) * resScale, (1.7 + i % 2 * .7) * resScale);
+                    else fxFrontDc.DrawEllipse(new SolidColorBrush(WithAlpha(C(255, 255, 236, 198), op * .8)), null, new Point(px, py), (1.7 + i % 2 * .7) * resScale, (1.7 + i % 2 * .7) * resScale);
                 }
             } else if (th == "kgs_golden_papilio") {
                 Color wing = pal.IsDarkInk ? C(255, 198, 132, 20) : C(255, 255, 208, 72);
@@ -1445,7 +1444,7 @@ namespace GalgameDorvolin {
                     for (int j = 1; j <= 4; j++) {
                         double a = lt - j * .042; if (a <= .02) continue;
                         double ax = cx - 18 * resScale + a * (cw + 36 * resScale), ay = cy + ((.16 + .68 * ((i * .6180339) % 1.0)) * chh) + Math.Sin(a * Math.PI * 2.5 + i * 1.7) * 20 * resScale + (j - 2) * 3.4 * resScale;
-                        fxBackDc.DrawEllipse(new SolidColorBrush(WithAlpha(filament, op * (.64 - j * .13))), null, new LinePoint(ax, ay), (2.1 - j * .32) * resScale, (2.1 - j * .32) * resScale);
+                        fxBackDc.DrawEllipse(new SolidColorBrush(WithAlpha(filament, op * (.64 - j * .13))), null, new Point(ax, ay), (2.1 - j * .32) * resScale, (2.1 - j * .32) * resScale);
                     }
                 }
             }
@@ -1464,7 +1463,7 @@ namespace GalgameDorvolin {
                     grad.GradientStops.Add(new GradientStop(WithAlpha(pal.LineMid, railOp), .14));
                     grad.GradientStops.Add(new GradientStop(WithAlpha(pal.LineMid, railOp * .9), .86));
                     grad.GradientStops.Add(new GradientStop(C(0, pal.LineMid.R, pal.LineMid.G, pal.LineMid.B), 1));
-                    fxBackDc.DrawLine(new Pen(grad, 1.35 * resScale), new LinePoint(rx, top), new LinePoint(rx, bottom));
+                    fxBackDc.DrawLine(new Pen(grad, 1.35 * resScale), new Point(rx, top), new Point(rx, bottom));
                 }
                 double frame = Math.Floor(localT * 12);
                 int motes = (int)Math.Round(12 * density);
@@ -1477,8 +1476,8 @@ namespace GalgameDorvolin {
                     if (i % 4 == 0) DrawOpticalBokeh(fxBackDc, x, y, (5.8 + (i % 3) * 2.6) * resScale, pal.ParticleB, op * .44, false);
                     else if (i % 4 == 1) {
                         double span = (10 + (i % 3) * 4.5) * resScale;
-                        fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, op * .42)), .85 * resScale), new LinePoint(x, y - span * .5), new LinePoint(x, y + span * .5));
-                    } else fxFrontDc.DrawEllipse(new SolidColorBrush(WithAlpha(pal.ParticleA, op * .62)), null, new LinePoint(x, y), (1.35 + i % 2 * .55) * resScale, (1.35 + i % 2 * .55) * resScale);
+                        fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, op * .42)), .85 * resScale), new Point(x, y - span * .5), new Point(x, y + span * .5));
+                    } else fxFrontDc.DrawEllipse(new SolidColorBrush(WithAlpha(pal.ParticleA, op * .62)), null, new Point(x, y), (1.35 + i % 2 * .55) * resScale, (1.35 + i % 2 * .55) * resScale);
                 }
             } else if (th == "kgsed_seasonal_sunmotes") {
                 int count = (int)Math.Round(14 * density);
@@ -1498,7 +1497,7 @@ namespace GalgameDorvolin {
                         transform.Children.Add(new RotateTransform(rot, x, y));
                         var targetTransformDc = (i % 4 == 1) ? fxFrontDc : fxBackDc;
                         targetTransformDc.PushTransform(transform);
-                        targetTransformDc.DrawEllipse(new SolidColorBrush(WithAlpha(pollen, op * .72)), null, new LinePoint(x, y), r * 1.15, r * .52);
+                        targetTransformDc.DrawEllipse(new SolidColorBrush(WithAlpha(pollen, op * .72)), null, new Point(x, y), r * 1.15, r * .52);
                         targetTransformDc.Pop();
                     }
                 }
@@ -1515,7 +1514,7 @@ namespace GalgameDorvolin {
                     if (op <= .03) continue;
                     var targetDc = (i % 3 == 0) ? fxFrontDc : fxBackDc;
                     Color thread = i % 2 == 0 ? pal.ParticleA : C(255, 224, 236, 246);
-                    targetDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(thread, op)), (0.95 + (i % 2) * 0.35) * resScale), new LinePoint(sx, y), new LinePoint(sx + drift / 1000.0 * len, y + len));
+                    targetDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(thread, op)), (0.95 + (i % 2) * 0.35) * resScale), new Point(sx, y), new Point(sx + drift / 1000.0 * len, y + len));
                 }
             } else if (th == "kgsed_constellation_sakura") {
                 // Light palettes draw a growing constellation beside the line. Dark-ink palettes
@@ -1534,7 +1533,7 @@ namespace GalgameDorvolin {
                     double drawn = spread * (n - 1);
                     for (int i = 0; i < n - 1; i++) { double seg = Clamp01(drawn - i); if (seg <= .01) continue;
                         double nx = Lerp(xs[i], xs[i + 1], seg), ny = Lerp(ys[i], ys[i + 1], seg);
-                        fxBackDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, envOp * .34)), .85 * resScale), new LinePoint(xs[i], ys[i]), new LinePoint(nx, ny));
+                        fxBackDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(pal.ParticleA, envOp * .34)), .85 * resScale), new Point(xs[i], ys[i]), new Point(nx, ny));
                     }
                     // Each node starts to appear 0.65 of a segment before the trace reaches it,
                     // and its radius grows with nodeState.
@@ -1545,14 +1544,14 @@ namespace GalgameDorvolin {
                         using (var sc = star.Open()) {
                             // The inner points at 0.28 of r give a thin four-pointed star.
                             double span = r * .28;
-                            sc.BeginFigure(new LinePoint(xs[i], ys[i] - r), true, true);
-                            sc.LineTo(new LinePoint(xs[i] + span, ys[i] - span), true, true);
-                            sc.LineTo(new LinePoint(xs[i] + r, ys[i]), true, true);
-                            sc.LineTo(new LinePoint(xs[i] + span, ys[i] + span), true, true);
-                            sc.LineTo(new LinePoint(xs[i], ys[i] + r), true, true);
-                            sc.LineTo(new LinePoint(xs[i] - span, ys[i] + span), true, true);
-                            sc.LineTo(new LinePoint(xs[i] - r, ys[i]), true, true);
-                            sc.LineTo(new LinePoint(xs[i] - span, ys[i] - span), true, true);
+                            sc.BeginFigure(new Point(xs[i], ys[i] - r), true, true);
+                            sc.LineTo(new Point(xs[i] + span, ys[i] - span), true, true);
+                            sc.LineTo(new Point(xs[i] + r, ys[i]), true, true);
+                            sc.LineTo(new Point(xs[i] + span, ys[i] + span), true, true);
+                            sc.LineTo(new Point(xs[i], ys[i] + r), true, true);
+                            sc.LineTo(new Point(xs[i] - span, ys[i] + span), true, true);
+                            sc.LineTo(new Point(xs[i] - r, ys[i]), true, true);
+                            sc.LineTo(new Point(xs[i] - span, ys[i] - span), true, true);
                         }
                         star.Freeze();
                         fxBackDc.DrawGeometry(new SolidColorBrush(WithAlpha(petal, envOp * pulse * .82)), null, star);
@@ -1579,11 +1578,11 @@ namespace GalgameDorvolin {
                         targetDc.PushTransform(transform);
                         var s = new StreamGeometry();
                         using (var sc = s.Open()) {
-                            sc.BeginFigure(new LinePoint(x, y + r * .72), true, true);
-                            sc.BezierTo(new LinePoint(x - r * .86, y + r * .16), new LinePoint(x - r * .68, y - r * .78), new LinePoint(x - r * .16, y - r * .62), true, true);
-                            sc.LineTo(new LinePoint(x, y - r * .36), true, true);
-                            sc.LineTo(new LinePoint(x + r * .16, y - r * .62), true, true);
-                            sc.BezierTo(new LinePoint(x + r * .68, y - r * .78), new LinePoint(x + r * .86, y + r * .16), new LinePoint(x, y + r * .72), true, true);
+                            sc.BeginFigure(new Point(x, y + r * .72), true, true);
+                            sc.BezierTo(new Point(x - r * .86, y + r * .16), new Point(x - r * .68, y - r * .78), new Point(x - r * .16, y - r * .62), true, true);
+                            sc.LineTo(new Point(x, y - r * .36), true, true);
+                            sc.LineTo(new Point(x + r * .16, y - r * .62), true, true);
+                            sc.BezierTo(new Point(x + r * .68, y - r * .78), new Point(x + r * .86, y + r * .16), new Point(x, y + r * .72), true, true);
                         }
                         s.Freeze();
                         Color petal = i % 2 == 0 ? pal.ParticleA : pal.ParticleB;
@@ -1615,8 +1614,8 @@ namespace GalgameDorvolin {
                     // the inner end (8 px) than at the tip (15 px).
                     double trail = rr * Math.Max(0, ease - .36), gravity = 15 * resScale * t * t;
                     double bend = 8 * resScale * t * t;
-                    LinePoint p0 = new LinePoint(ox + Math.Cos(ang) * trail, oy + Math.Sin(ang) * trail + bend);
-                    LinePoint p1 = new LinePoint(ox + Math.Cos(ang) * rr0, oy + Math.Sin(ang) * rr0 + gravity);
+                    Point p0 = new Point(ox + Math.Cos(ang) * trail, oy + Math.Sin(ang) * trail + bend);
+                    Point p1 = new Point(ox + Math.Cos(ang) * rr0, oy + Math.Sin(ang) * rr0 + gravity);
                     fxFrontDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(colors[b], op)), 1.0 * resScale + (r % 2) * .45 * resScale) { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round }, p0, p1);
                     // The tip sparks show only for the first 74% of the burst.
                     if (t < .74) DrawOpticalBokeh(fxFrontDc, p1.X, p1.Y, 2.0 * resScale, Colors.White, op * .9);
