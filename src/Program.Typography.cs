@@ -12,7 +12,7 @@ namespace GalgameDorvolin
         /// overwrite Dy and Opacity set by the exit layer, so reordering the blocks changes the
         /// output.
         /// </summary>
-        private static Program.GlyphAnimState ApplyV13ComposableTypography(
+        private static Program.GlyphAnimState ApplyComposableTypography(
             Program.GlyphAnimState st, CompiledEvent ev, CompiledLine line, GlyphInfo g,
             bool isJp, double resScale, double localT, double dur, double remT)
         {
@@ -348,7 +348,7 @@ namespace GalgameDorvolin
             string pr = ev.Preset ?? "";
             // Presets in this list keep their base motion under calm and gentle. Only KaraHit is
             // reduced for them; the Dx, Scale and Opacity rewrites below are skipped.
-            bool v13Src = pr == "wafu_ink_bleed_write" || pr == "wafu_katana_cleave" || pr == "wafu_tategaki_brush"
+            bool keepsBaseMotion = pr == "wafu_ink_bleed_write" || pr == "wafu_katana_cleave" || pr == "wafu_tategaki_brush"
                 || pr == "exs_cinema_kerning_focus" || pr == "exs_crystal_facet_assemble" || pr == "exs_gothic_3d_unfold"
                 || pr == "bsus_prism_refract_slice" || pr == "bsus_optical_shutter_glide" || pr == "bsus_horizon_iris_reveal"
                 || pr == "lux_fluted_glass_refract" || pr == "lux_wireframe_ink_fill" || pr == "lux_dof_parallax_rack"
@@ -383,14 +383,14 @@ namespace GalgameDorvolin
             // A base state that already carries inner sheen skips the calm and gentle tone-down
             // entirely and goes straight to the layers.
             if (st.InnerSheenBoost > 0.01) {
-                return ApplyV13ComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
+                return ApplyComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
             }
             if (mm == "calm") {
-                if (v13Src) {
+                if (keepsBaseMotion) {
                     // With KaraHit at zero, the karaoke-hit branch of the rhythm layer never fires
                     // in calm mode. Beat pulses can still fire.
                     st.KaraHit = 0.0;
-                    return ApplyV13ComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
+                    return ApplyComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
                 }
                 // With a cue, calm timing runs from the glyph's own cue start rather than the line
                 // start.
@@ -412,9 +412,9 @@ namespace GalgameDorvolin
                 // seconds.
                 st.Opacity = SmoothStep(0.0, 0.72, uu) * (1.0 - EaseInOutQuad(ds));
             } else if (mm == "gentle") {
-                if (v13Src) {
+                if (keepsBaseMotion) {
                     st.KaraHit *= 0.35;
-                    return ApplyV13ComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
+                    return ApplyComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
                 }
                 st.Dx *= 0.35;
                 st.Dy *= 0.30;
@@ -425,7 +425,7 @@ namespace GalgameDorvolin
                 st.SkewX *= 0.30;
             }
             // Motion modes other than calm and gentle pass the base state through unchanged.
-            return ApplyV13ComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
+            return ApplyComposableTypography(st, ev, line, g, isJp, resScale, localT, dur, remT);
         }
     }
 }
