@@ -156,7 +156,7 @@ namespace GalgameDorvolin
                 gildBr.GradientStops.Add(new GradientStop(WithAlpha(th.LineEdge, warmthT), 1));
                 // Spans gildW on each side of cx, 2.2 thick and centred on gildY.
                 mainDc.DrawRectangle(gildBr, null, new Rect(cx - gildW, gildY - 1.1 * resScale, gildW * 2, 2.2 * resScale));
-                DrawParticle(mainDc, cx, gildY, 7.6 * resScale, localT * 42, 0, WithAlpha(th.StarFill, warmthT));
+                DrawParticle(mainDc, cx, gildY, 7.6 * resScale, localT * 42, ParticleShape.Star, WithAlpha(th.StarFill, warmthT));
             }
             // 和风墨金：行尾朱色方印
             else if (ev.ArtStyle == "wafu_sumi_gold" && ev.ZhLine != null && warmthT > 0.02)
@@ -227,9 +227,9 @@ namespace GalgameDorvolin
                     ivyBr.GradientStops.Add(new GradientStop(WithAlpha(th.OuterStickerColor, warmthT * 0.9), 0.5));
                     ivyBr.GradientStops.Add(new GradientStop(WithAlpha(th.LineEdge, warmthT), 1));
                     mainDc.DrawRectangle(ivyBr, null, new Rect(cx - lw, ly - 0.8 * resScale, lw * 2, 1.6 * resScale));
-                    DrawParticle(mainDc, cx, ly, 6.2 * resScale, 0, 1, WithAlpha(th.OuterStickerColor, warmthT * 0.92));
-                    DrawParticle(mainDc, cx - lw, ly, 4 * resScale, 0, 1, WithAlpha(th.PeakColor, warmthT * 0.78));
-                    DrawParticle(mainDc, cx + lw, ly, 4 * resScale, 0, 1, WithAlpha(th.PeakColor, warmthT * 0.78));
+                    DrawParticle(mainDc, cx, ly, 6.2 * resScale, 0, ParticleShape.Diamond, WithAlpha(th.OuterStickerColor, warmthT * 0.92));
+                    DrawParticle(mainDc, cx - lw, ly, 4 * resScale, 0, ParticleShape.Diamond, WithAlpha(th.PeakColor, warmthT * 0.78));
+                    DrawParticle(mainDc, cx + lw, ly, 4 * resScale, 0, ParticleShape.Diamond, WithAlpha(th.PeakColor, warmthT * 0.78));
                 }
             }
             // 杂志玻璃：行侧竖条
@@ -300,8 +300,8 @@ namespace GalgameDorvolin
                     // The left line grows leftward from lx, and its left edge is kept at x ≥ 20.
                     mainDc.DrawRectangle(leftBr, null, new Rect(Math.Max(20, lx - lineW), cy - 0.9 * resScale, lineW, 1.8 * resScale));
                     mainDc.DrawRectangle(rightBr, null, new Rect(rx, cy - 0.9 * resScale, lineW, 1.8 * resScale));
-                    DrawParticle(mainDc, lx + 3 * resScale, cy, 5.2 * resScale, localT * 45, 0, WithAlpha(th.StarFill, warmthT));
-                    DrawParticle(mainDc, rx - 3 * resScale, cy, 5.2 * resScale, -localT * 45, 0, WithAlpha(th.StarFill, warmthT));
+                    DrawParticle(mainDc, lx + 3 * resScale, cy, 5.2 * resScale, localT * 45, ParticleShape.Star, WithAlpha(th.StarFill, warmthT));
+                    DrawParticle(mainDc, rx - 3 * resScale, cy, 5.2 * resScale, -localT * 45, ParticleShape.Star, WithAlpha(th.StarFill, warmthT));
                 }
             }
 
@@ -326,10 +326,10 @@ namespace GalgameDorvolin
                 mainDc.DrawRectangle(ribBr, null, new Rect(cx - ribW * 0.5, cy - 0.9 * resScale, ribW, 1.8 * resScale));
                 // Gem radius pulses between 8 and 14 (times resScale), period 2π/5 ≈ 1.26.
                 double gemR = (11 + 3 * Math.Sin(localT * 5)) * resScale * sw;
-                DrawParticle(bloomDc, ev.ZhLine.StartX - 20 * resScale, cy, gemR * 1.4, localT * 30, 0, WithAlpha(th.BloomWide, warmthT * 0.7));
-                DrawParticle(mainDc, ev.ZhLine.StartX - 20 * resScale, cy, gemR, localT * 30, 0, WithAlpha(th.StarFill, warmthT * 0.95));
-                DrawParticle(bloomDc, ev.ZhLine.StartX + ev.ZhLine.TotalWidth + 20 * resScale, cy, gemR * 1.4, -localT * 30, 0, WithAlpha(th.BloomWide, warmthT * 0.7));
-                DrawParticle(mainDc, ev.ZhLine.StartX + ev.ZhLine.TotalWidth + 20 * resScale, cy, gemR, -localT * 30, 0, WithAlpha(th.StarFill, warmthT * 0.95));
+                DrawParticle(bloomDc, ev.ZhLine.StartX - 20 * resScale, cy, gemR * 1.4, localT * 30, ParticleShape.Star, WithAlpha(th.BloomWide, warmthT * 0.7));
+                DrawParticle(mainDc, ev.ZhLine.StartX - 20 * resScale, cy, gemR, localT * 30, ParticleShape.Star, WithAlpha(th.StarFill, warmthT * 0.95));
+                DrawParticle(bloomDc, ev.ZhLine.StartX + ev.ZhLine.TotalWidth + 20 * resScale, cy, gemR * 1.4, -localT * 30, ParticleShape.Star, WithAlpha(th.BloomWide, warmthT * 0.7));
+                DrawParticle(mainDc, ev.ZhLine.StartX + ev.ZhLine.TotalWidth + 20 * resScale, cy, gemR, -localT * 30, ParticleShape.Star, WithAlpha(th.StarFill, warmthT * 0.95));
             }
 
             // 日冕冲击：同心环 + 横向金光带
@@ -452,7 +452,7 @@ namespace GalgameDorvolin
                     var sealFill = new RadialGradientBrush(WithAlpha(C(255, 212, 52, 68), warmthT * 0.94), WithAlpha(C(255, 118, 16, 30), warmthT * 0.96)) { GradientOrigin = new Point(0.35, 0.32), Center = new Point(0.5, 0.5) };
                     mainDc.DrawGeometry(sealFill, new Pen(new SolidColorBrush(WithAlpha(C(255, 76, 10, 18), warmthT * 0.85)), 1.2 * resScale), sealGeo);
                     mainDc.DrawEllipse(null, new Pen(new SolidColorBrush(WithAlpha(C(255, 246, 206, 128), warmthT * 0.78)), 1.1 * resScale), new Point(sealX, sealY), radius * 0.64, radius * 0.64);
-                    DrawParticle(mainDc, sealX, sealY, radius * 0.34, 0, 0, WithAlpha(C(255, 252, 224, 152), warmthT * 0.88));
+                    DrawParticle(mainDc, sealX, sealY, radius * 0.34, 0, ParticleShape.Star, WithAlpha(C(255, 252, 224, 152), warmthT * 0.88));
                 }
             }
 
@@ -528,7 +528,7 @@ namespace GalgameDorvolin
                     var trailBr = new LinearGradientBrush(WithAlpha(th.PeakColor, alpha), C(0, 255, 255, 255), new Point(1, 1), new Point(0, 0));
                     mainDc.DrawLine(new Pen(trailBr, 2 * resScale), new Point(px - 64 * resScale, py - 26 * resScale), new Point(px, py));
                     // Head size follows alpha, so it grows from and shrinks back to zero.
-                    DrawParticle(mainDc, px, py, 5.5 * resScale * alpha, localT * 120, 0, WithAlpha(th.StarFill, alpha));
+                    DrawParticle(mainDc, px, py, 5.5 * resScale * alpha, localT * 120, ParticleShape.Star, WithAlpha(th.StarFill, alpha));
                 }
             }
 
@@ -765,7 +765,7 @@ namespace GalgameDorvolin
                     // toward lx.
                     mainDc.DrawLine(new Pen(new SolidColorBrush(WithAlpha(th.LineMid, warmthT * 0.65)), 1.3 * resScale), new Point(rx - (headX - lx), topY), new Point(rx - (tailX - lx), topY));
                     // The spark rides the head only until the head has nearly arrived.
-                    if (inT < 0.98) DrawParticle(mainDc, headX, botY, 6 * resScale, 45, 1, WithAlpha(th.PeakColor, warmthT));
+                    if (inT < 0.98) DrawParticle(mainDc, headX, botY, 6 * resScale, 45, ParticleShape.Diamond, WithAlpha(th.PeakColor, warmthT));
                 }
             }
 
@@ -1087,8 +1087,8 @@ namespace GalgameDorvolin
                     double alpha = SmoothStep(i / spans, (i + 0.35) / spans, starT) * warmthT;
                     if (alpha < 0.03) continue;
                     double twinkle = 0.72 + 0.28 * Math.Sin(localT * 6.5 + i * 1.7);
-                    DrawParticle(bloomDc, stars[i].X, stars[i].Y, 7.2 * resScale * twinkle, localT * 45 + i * 30, 0, WithAlpha(th.BloomWide, alpha * 0.75));
-                    DrawParticle(mainDc, stars[i].X, stars[i].Y, 4.6 * resScale * twinkle, localT * 45 + i * 30, 0, WithAlpha(th.StarFill, alpha));
+                    DrawParticle(bloomDc, stars[i].X, stars[i].Y, 7.2 * resScale * twinkle, localT * 45 + i * 30, ParticleShape.Star, WithAlpha(th.BloomWide, alpha * 0.75));
+                    DrawParticle(mainDc, stars[i].X, stars[i].Y, 4.6 * resScale * twinkle, localT * 45 + i * 30, ParticleShape.Star, WithAlpha(th.StarFill, alpha));
                 }
                 // The meteor repeats every 2.4 of localT and flies during the first 0.72 of each
                 // cycle (shootT 0..1). The rest of the cycle has shootT > 1 and is skipped.
@@ -1102,7 +1102,7 @@ namespace GalgameDorvolin
                     var tailBr = new LinearGradientBrush(WithAlpha(th.PeakColor, shootA), C(0, 255, 255, 255), new Point(1, 0), new Point(0, 0));
                     var tailPen = new Pen(tailBr, 2 * resScale);
                     mainDc.DrawLine(tailPen, new Point(hx, hy), new Point(hx + tailDx, hy + tailDy));
-                    DrawParticle(mainDc, hx, hy, 6.2 * resScale * shootA, localT * 120, 0, WithAlpha(th.PeakColor, shootA));
+                    DrawParticle(mainDc, hx, hy, 6.2 * resScale * shootA, localT * 120, ParticleShape.Star, WithAlpha(th.PeakColor, shootA));
                 }
             }
 
@@ -1123,8 +1123,8 @@ namespace GalgameDorvolin
                     double size = (7.2 + (i % 4) * 2.2) * resScale;
                     double rot = -18 + Math.Cos(sway) * 26 + (i % 2 == 0 ? 12 : -12);
                     Color feather = i % 3 == 0 ? th.ParticleB : th.ParticleA;
-                    DrawParticle(bloomDc, px, py, size * 1.15, rot, 6, WithAlpha(th.BloomWide, alpha * 0.45));
-                    DrawParticle(mainDc, px, py, size, rot, 6, WithAlpha(feather, alpha));
+                    DrawParticle(bloomDc, px, py, size * 1.15, rot, ParticleShape.Feather, WithAlpha(th.BloomWide, alpha * 0.45));
+                    DrawParticle(mainDc, px, py, size, rot, ParticleShape.Feather, WithAlpha(feather, alpha));
                 }
             }
 
@@ -1163,7 +1163,7 @@ namespace GalgameDorvolin
                     hairBr.GradientStops.Add(new GradientStop(WithAlpha(th.PeakColor, glintA), 0.5));
                     hairBr.GradientStops.Add(new GradientStop(C(0, 255, 255, 255), 1));
                     mainDc.DrawRectangle(hairBr, null, new Rect(gx - 56 * resScale, gy - 0.85 * resScale, 112 * resScale, 1.7 * resScale));
-                    DrawParticle(mainDc, gx, gy, 8.5 * resScale * glintA, localT * 45, 0, WithAlpha(th.PeakColor, glintA));
+                    DrawParticle(mainDc, gx, gy, 8.5 * resScale * glintA, localT * 45, ParticleShape.Star, WithAlpha(th.PeakColor, glintA));
                 }
                 for (int i = 0; i < 5; i++)
                 {
@@ -1171,7 +1171,7 @@ namespace GalgameDorvolin
                     double px = ev.Bounds.Left + ((i * 0.618 + 0.11) % 1.0) * ev.Bounds.Width;
                     double py = ev.Bounds.Top - 8 * resScale + (i % 2 == 0 ? -4 * resScale : ev.Bounds.Height + 12 * resScale);
                     double alpha = Math.Sin(Math.PI * phase) * warmthT * 0.65;
-                    DrawParticle(mainDc, px, py, (3.2 + (i % 2) * 1.4) * resScale, localT * 30 + i * 25, 0, WithAlpha(th.StarFill, alpha));
+                    DrawParticle(mainDc, px, py, (3.2 + (i % 2) * 1.4) * resScale, localT * 30 + i * 25, ParticleShape.Star, WithAlpha(th.StarFill, alpha));
                 }
             }
 
@@ -1190,7 +1190,7 @@ namespace GalgameDorvolin
                     double py = py0 + tt * ph + Math.Sin(localT * 2.1 + i * 1.5) * 9 * resScale;
                     double alpha = Math.Sin(Math.PI * tt) * warmthT * 0.72;
                     double rot = -24 + Math.Sin(localT * 1.8 + i) * 28;
-                    DrawParticle(mainDc, px, py, (5 + (i % 3) * 1.8) * resScale, rot, 1, WithAlpha(i % 2 == 0 ? th.ParticleA : th.ParticleB, alpha));
+                    DrawParticle(mainDc, px, py, (5 + (i % 3) * 1.8) * resScale, rot, ParticleShape.Diamond, WithAlpha(i % 2 == 0 ? th.ParticleA : th.ParticleB, alpha));
                 }
             }
 
@@ -1211,7 +1211,7 @@ namespace GalgameDorvolin
                     // cue width from centre.
                     double px = cue.CenterX + (i % 2 == 0 ? -1 : 1) * (cue.EndX - cue.StartX) * 0.46;
                     double py = cue.CenterY - 14 * resScale - pu * 12 * resScale;
-                    DrawParticle(mainDc, px, py, (6.5 + 3.5 * pu) * resScale, pu * 65, 0, WithAlpha(th.PeakColor, alpha));
+                    DrawParticle(mainDc, px, py, (6.5 + 3.5 * pu) * resScale, pu * 65, ParticleShape.Star, WithAlpha(th.PeakColor, alpha));
                 }
             }
 
@@ -1277,7 +1277,7 @@ namespace GalgameDorvolin
                         stripeBr.GradientStops.Add(new GradientStop(WithAlpha(th.BloomWide, alpha), 1));
                         bloomDc.DrawRectangle(stripeBr, null, new Rect(trailX, bandY - 3.5 * resScale, Math.Max(1, leadX - trailX), 7 * resScale));
                         mainDc.DrawRectangle(stripeBr, null, new Rect(trailX, bandY - 1.3 * resScale, Math.Max(1, leadX - trailX), 2.6 * resScale));
-                        DrawParticle(mainDc, leadX, bandY, 13 * resScale * alpha, localT * 180 + i * 40, 0, WithAlpha(th.PeakColor, alpha));
+                        DrawParticle(mainDc, leadX, bandY, 13 * resScale * alpha, localT * 180 + i * 40, ParticleShape.Star, WithAlpha(th.PeakColor, alpha));
                     }
                 }
                 else
@@ -1298,7 +1298,7 @@ namespace GalgameDorvolin
                         stripeBr.GradientStops.Add(new GradientStop(WithAlpha(th.BloomWide, alpha), 1));
                         bloomDc.DrawRectangle(stripeBr, null, new Rect(trailX, bandY - 3.5 * resScale, Math.Max(1, leadX - trailX), 7 * resScale));
                         mainDc.DrawRectangle(stripeBr, null, new Rect(trailX, bandY - 1.3 * resScale, Math.Max(1, leadX - trailX), 2.6 * resScale));
-                        DrawParticle(mainDc, leadX, bandY, 13 * resScale * alpha, localT * 180, 0, WithAlpha(th.PeakColor, alpha));
+                        DrawParticle(mainDc, leadX, bandY, 13 * resScale * alpha, localT * 180, ParticleShape.Star, WithAlpha(th.PeakColor, alpha));
                     }
                 }
                 foreach (var sp in ev.SlashSparks)

@@ -24,12 +24,12 @@ namespace GalgameDorvolin
             // Pop below.
             g.Children.Add(new RotateTransform(rotDeg, x, y));
             dc.PushTransform(g);
-            if (shape == 0) dc.DrawGeometry(b, null, MakeFourPointStar(x, y, size, 0.24));
-            else if (shape == 1) dc.DrawGeometry(b, null, MakeFourPointStar(x, y, size * 0.9, 0.45));
+            if (shape == ParticleShape.Star) dc.DrawGeometry(b, null, MakeFourPointStar(x, y, size, 0.24));
+            else if (shape == ParticleShape.Diamond) dc.DrawGeometry(b, null, MakeFourPointStar(x, y, size * 0.9, 0.45));
             else if (shape == 2) dc.DrawGeometry(b, null, MakeSakuraPetal(x, y, size * 0.75, size * 1.2));
             else if (shape == 4) dc.DrawGeometry(b, null, MakeFivePointStar(x, y, size));
             else if (shape == 5) dc.DrawEllipse(null, new Pen(b, Math.Max(1.0, size * 0.14)), new Point(x, y), size, size * 0.42);
-            else if (shape == 6)
+            else if (shape == ParticleShape.Feather)
             {
                 var geom = MakeFeather(x, y, size * 2.55, size * 0.64);
                 // The outline and the rib scale their alpha with the particle's alpha, so they
@@ -164,7 +164,7 @@ namespace GalgameDorvolin
             {
                 double a = t * 0.8 + k * (Math.PI * 2.0 / 6.0);
                 // Six sparkles ride the dashed ring, 60° apart.
-                DrawParticle(mainDc, cx + Math.Cos(a) * radius * 0.86, cy + Math.Sin(a) * radius * 0.86, 4.5 * resScale, t * 90.0, 0, kStar);
+                DrawParticle(mainDc, cx + Math.Cos(a) * radius * 0.86, cy + Math.Sin(a) * radius * 0.86, 4.5 * resScale, t * 90.0, ParticleShape.Star, kStar);
             }
         }
         #endregion
