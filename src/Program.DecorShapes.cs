@@ -169,7 +169,7 @@ namespace GalgameDorvolin
                         int segs = 16;
                         for (int si = 0; si <= segs; si++)
                         {
-                            double a = Lerp(startAngle, endAngle, (double)si / (double)segs);
+                            double a = Lerp(startAngle, endAngle, (double)si / segs);
                             // Y is squashed to 0.42 so each ring draws as a flat ellipse; the
                             // ticks below use the same factor so they stay on the rings.
                             System.Windows.Point p = new System.Windows.Point(cx + Math.Cos(a) * ring, cy + Math.Sin(a) * ring * 0.42);
@@ -244,9 +244,9 @@ namespace GalgameDorvolin
 
             for (int si = 0; si < segs; si++)
             {
-                double t0 = Lerp(l0, r0, (double)si / (double)segs);
-                double t1 = Lerp(l0, r0, (double)(si + 1) / (double)segs);
-                double segT = (double)si / (double)segs;
+                double t0 = Lerp(l0, r0, (double)si / segs);
+                double t1 = Lerp(l0, r0, (double)(si + 1) / segs);
+                double segT = (double)si / segs;
                 // Taper follows segment index, not t, so the ribbon stays thin at both ends of
                 // whatever window is visible; the first segment gets taper 0 and so is drawn at
                 // zero alpha.

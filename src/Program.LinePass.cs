@@ -934,7 +934,7 @@ namespace GalgameDorvolin
                         // at (20, 16.8) px times resScale.
                         for (int e = layers; e >= 1; e--)
                         {
-                            double frac = (double)e / (double)layers;
+                            double frac = (double)e / layers;
                             double ex = e * 2.5 * resScale * st.ExtrudeDepth;
                             double ey = e * 2.1 * resScale * st.ExtrudeDepth;
                             Color eColor = WithAlpha(LerpColor(th.DropPlateColor, th.StrokeColor, frac), st.Opacity * (0.9 - 0.35 * frac));

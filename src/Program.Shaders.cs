@@ -309,7 +309,7 @@ namespace GalgameDorvolin
                     int o = row + x * 4;
                     // The fringe samples count at 0.75 and 0.65 of their alpha, so the split edges
                     // are fainter than the main copy.
-                    int peak = Math.Max((int)dst[si + 3], Math.Max((int)(dst[ri + 3] * 0.75), (int)(dst[bi + 3] * 0.65)));
+                    int peak = Math.Max(dst[si + 3], Math.Max((int)(dst[ri + 3] * 0.75), (int)(dst[bi + 3] * 0.65)));
                     if (peak < 4)
                     {
                         src[o] = src[o + 1] = src[o + 2] = src[o + 3] = 0;
