@@ -120,9 +120,9 @@ namespace GalgameDorvolin
                 // width 500 at resScale 1 gives 160 rather than 210. It sits at 0.92 line height
                 // below BaseY.
                 double rippleW = Math.Min(ev.ZhLine.TotalWidth * 0.42, 160 * resScale), rippleY = ev.ZhLine.BaseY + ev.ZhLine.LineHeight * 0.92;
-                var RippleBr = new RadialGradientBrush(WithAlpha(th.PeakColor, warmthT * 0.20), C(0, th.BloomWide.R, th.BloomWide.G, th.BloomWide.B));
+                var rippleBr = new RadialGradientBrush(WithAlpha(th.PeakColor, warmthT * 0.20), C(0, th.BloomWide.R, th.BloomWide.G, th.BloomWide.B));
                 // DrawEllipse takes radii, so the glow is 2·rippleW wide and 24*resScale tall.
-                bloomDc.DrawEllipse(RippleBr, null, new Point(ev.ZhLine.CenterX, rippleY), rippleW, 12 * resScale);
+                bloomDc.DrawEllipse(rippleBr, null, new Point(ev.ZhLine.CenterX, rippleY), rippleW, 12 * resScale);
                 for (int i = 0; i < 6; i++)
                 {
                     // Each of the 6 dots runs a cycle of 1/0.85 ≈ 1.18 of localT, staggered by

@@ -134,9 +134,9 @@ namespace GalgameDorvolin
                 // Uses at least 4 strips. stf divides the padded width exactly, so the strips tile
                 // it with no gap. With W = 40 and resScale 1, 76 / 7.2 rounds up to 11 strips of
                 // about 6.91 each.
-                int nsev = Math.Max(4, (int)Math.Ceiling(wTotf / stripW));
-                double stf = wTotf / nsev;
-                for (int si = 0; si < nsev; si++)
+                int nStrip = Math.Max(4, (int)Math.Ceiling(wTotf / stripW));
+                double stf = wTotf / nStrip;
+                for (int si = 0; si < nStrip; si++)
                 {
                     double cxS = x0f + si * stf;
                     // The phase includes g.Index, so neighbouring glyphs ripple out of step.

@@ -185,10 +185,10 @@ namespace GalgameDorvolin
             if (!ScramblePoolCache.TryGetValue(fs, out pool))
             {
                 pool = new List<Geometry>();
-                var tfScrambl = new Typeface(ResolveFontFamily("Yu Gothic"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
+                var tf = new Typeface(ResolveFontFamily("Yu Gothic"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
                 for (int k = 0; k < ScrambleChars.Length; k++)
                 {
-                    var ft = new FormattedText(ScrambleChars[k], CultureInfo.InvariantCulture, FlowDirection.LeftToRight, tfScrambl, fs * 0.92, Brushes.White);
+                    var ft = new FormattedText(ScrambleChars[k], CultureInfo.InvariantCulture, FlowDirection.LeftToRight, tf, fs * 0.92, Brushes.White);
                     Geometry g = ft.BuildGeometry(new Point(0, 0));
                     Rect gb = g.Bounds;
                     // Glyphs with empty or near-zero width get a centered rectangle. This keeps
